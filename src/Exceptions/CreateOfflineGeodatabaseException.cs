@@ -1,0 +1,18 @@
+using System;
+
+namespace Welnevel.Ags.Services.Exceptions
+{
+    /// <summary>
+    /// Represents a failure to create an offline geodatabase.
+    /// </summary>
+    public class CreateOfflineGeodatabaseException : Exception
+    {
+        /// <summary>
+        /// Creates an instance of a CreateOfflineGeodatabaseException.
+        /// </summary>
+        public CreateOfflineGeodatabaseException(string messsage, params object[] args) : base(string.Format(messsage, args))
+        {
+
+        }
+    }
+}
