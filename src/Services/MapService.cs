@@ -1,11 +1,9 @@
 using System;
 using System.Threading.Tasks;
 using Welnevel.Ags.Model.DTOs;
-using Esri.ArcGISRuntime.ArcGISServices;
 using Welnevel.Ags.Services.Assets;
 using System.Threading;
 using Welnevel.Ags.Model.DTOs.ArcGISServer;
-using Esri.ArcGISRuntime.Data;
 using Welnevel.Ags.Model;
 using System.Net.Http;
 
