@@ -1,17 +1,24 @@
 // Stands in for the ArcGIS Server REST endpoints the library calls, as no ArcGIS Server can be had
-// here: catalog, service descriptions, legends and tokens, served from data.json in this folder.
+// here: catalog, service descriptions, legends, tokens, and a FeatureServer's replicas and
+// createReplica jobs, whose result is an SQLite file of the features that pass each layer's query;
+// all served from data.json in this folder.
 // Start it with: dotnet run --project stubs/ArcGISServer -- --urls http://127.0.0.1:5080
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
+using Microsoft.Data.Sqlite;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace ArcGISServer
 {
     public record Data(User[] Users, Service[] Services);
     public record User(string Username, string Password);
     public record Service(string Name, string Type, bool Secured, Layer[] Layers);
-    public record Layer(int Id, string Name, LegendItem[] Legend);
+    public record Layer(int Id, string Name, LegendItem[] Legend, Feature[] Features);
     public record LegendItem(string Label, string ImageData);
+    public record Feature(Dictionary<string, object> Attributes, Point Geometry);
+    public record Point(double X, double Y);
+    public record Replica(string Service, string Name);
 
     public static class Server
     {
@@ -21,6 +28,8 @@ namespace ArcGISServer
         {
             var data = JsonConvert.DeserializeObject<Data>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
             var tokens = new ConcurrentDictionary<string, bool>();
+            var replicas = new ConcurrentDictionary<string, Replica>();
+            var jobs = new ConcurrentDictionary<string, object>();
             var app = WebApplication.Create(args);
 
             app.MapPost("/arcgis/tokens/generateToken", async (HttpRequest request) =>
@@ -51,14 +60,106 @@ namespace ArcGISServer
                 if (service.Secured && !tokens.ContainsKey(p.GetValueOrDefault("token") ?? ""))
                     return Error(499, "Token Required");
 
-                return path.Substring(service.Name.Length + service.Type.Length + 1).Trim('/').ToLowerInvariant() switch
+                var key = $"{service.Name}/{service.Type}";
+                var operation = path.Substring(key.Length).Trim('/').ToLowerInvariant();
+                if (operation == "")
+                    return Results.Json(new { layers = service.Layers.Select(l => new { id = l.Id, name = l.Name }) });
+                if (operation == "legend")
+                    return Results.Json(new { layers = service.Layers.Select(l => new { layerId = l.Id, layerName = l.Name, legend = l.Legend }) });
+                if (service.Type != "FeatureServer")
+                    return Error(400, "Unable to complete operation.", 404);
+
+                switch (operation)
                 {
-                    "" => Results.Json(new { layers = service.Layers.Select(l => new { id = l.Id, name = l.Name }) }),
-                    "legend" => Results.Json(new { layers = service.Layers.Select(l => new { layerId = l.Id, layerName = l.Name, legend = l.Legend }) }),
-                    _ => Error(400, "Unable to complete operation.", 404)
-                };
+                    case "replicas":
+                        return Results.Json(replicas.Where(r => r.Value.Service == key).Select(r => new { replicaName = r.Value.Name, replicaID = r.Key }));
+                    case "unregisterreplica":
+                        var replicaId = p.GetValueOrDefault("replicaID") ?? "";
+                        var success = replicas.TryGetValue(replicaId, out var replica) && replica.Service == key && replicas.TryRemove(replicaId, out _);
+                        return Results.Json(new { success });
+                    case "createreplica":
+                        var jobId = Guid.NewGuid().ToString("N");
+                        var server = $"{request.Scheme}://{request.Host}/arcgis/rest";
+                        try
+                        {
+                            CreateReplicaFile(service, p, ResultFile(jobId));
+                            replicas[Guid.NewGuid().ToString("B").ToUpperInvariant()] = new Replica(key, p.GetValueOrDefault("replicaName"));
+                            jobs[jobId] = new { status = "Completed", resultUrl = $"{server}/directories/arcgisoutput/{jobId}.geodatabase" };
+                        }
+                        catch (SqliteException ex)
+                        {
+                            jobs[jobId] = new { status = "Failed", error = new { code = 400, message = ex.Message } };
+                        }
+                        return Results.Json(new { statusUrl = $"{server}/jobs/{jobId}" });
+                    default:
+                        return Error(400, "Unable to complete operation.", 404);
+                }
             });
+
+            app.Map("/arcgis/rest/jobs/{id}", (string id) => jobs.TryGetValue(id, out var status) ? Results.Json(status) : Error(404, "Job not found", 404));
+            app.MapGet("/arcgis/rest/directories/arcgisoutput/{id}.geodatabase", (string id) =>
+                jobs.ContainsKey(id) && File.Exists(ResultFile(id)) ? Results.File(ResultFile(id), "application/octet-stream") : Error(404, "File not found", 404));
             return app;
+        }
+
+        private static string ResultFile(string jobId) => Path.Combine(Path.GetTempPath(), $"replica-{jobId}.geodatabase");
+
+        /// <summary>
+        /// Writes a table per requested layer holding the features that pass the layer's where
+        /// clause, run by SQLite, and, where the layer uses the geometry, lie in the polygon sent.
+        /// </summary>
+        private static void CreateReplicaFile(Service service, Dictionary<string, string> p, string fileName)
+        {
+            var layerIds = (p.GetValueOrDefault("layers") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
+            var layerQueries = JObject.Parse(p.GetValueOrDefault("layerQueries") ?? "{}");
+            var geometry = p.GetValueOrDefault("geometry");
+            var rings = string.IsNullOrEmpty(geometry) ? null : JObject.Parse(geometry)["rings"].ToObject<double[][][]>();
+
+            using var db = new SqliteConnection($"Data Source={fileName};Pooling=False");
+            db.Open();
+            db.CreateFunction("inside", (double x, double y) => Inside(rings, x, y));
+            foreach (var layer in service.Layers.Where(l => layerIds.Contains(l.Id)))
+            {
+                var features = layer.Features ?? [];
+                var columns = features.SelectMany(f => f.Attributes.Keys).Distinct().ToList();
+                var table = $"\"{layer.Name}\"";
+                Execute(db, $"CREATE TABLE {table} ({string.Join(", ", columns.Select(c => $"\"{c}\"").Append("SHAPE_X").Append("SHAPE_Y"))})");
+                foreach (var feature in features)
+                {
+                    var values = columns.Select(c => feature.Attributes.GetValueOrDefault(c)).Append(feature.Geometry.X).Append(feature.Geometry.Y).ToList();
+                    Execute(db, $"INSERT INTO {table} VALUES ({string.Join(", ", values.Select((_, i) => "$p" + i))})", values.ToArray());
+                }
+
+                var query = layerQueries[layer.Id.ToString()];
+                var where = (string)query?["where"];
+                var filter = string.IsNullOrWhiteSpace(where) ? "1" : $"({where})";
+                if (rings != null && (bool?)query?["useGeometry"] == true)
+                    filter += " AND inside(SHAPE_X, SHAPE_Y)";
+                Execute(db, $"DELETE FROM {table} WHERE NOT IFNULL({filter}, 0)");
+            }
+        }
+
+        private static void Execute(SqliteConnection db, string sql, params object[] values)
+        {
+            using var command = db.CreateCommand();
+            command.CommandText = sql;
+            for (var i = 0; i < values.Length; i++)
+                command.Parameters.AddWithValue("$p" + i, values[i] ?? DBNull.Value);
+            command.ExecuteNonQuery();
+        }
+
+        /// <summary>
+        /// Even-odd rule over all rings: a ray from the point crosses the rings' edges an odd
+        /// number of times when the point lies inside.
+        /// </summary>
+        private static bool Inside(double[][][] rings, double x, double y)
+        {
+            var inside = false;
+            foreach (var ring in rings)
+                for (int i = 0, j = ring.Length - 1; i < ring.Length; j = i++)
+                    if ((ring[i][1] > y) != (ring[j][1] > y) && x < (ring[j][0] - ring[i][0]) * (y - ring[i][1]) / (ring[j][1] - ring[i][1]) + ring[i][0])
+                        inside = !inside;
+            return inside;
         }
 
         private static string FolderOf(Service service) => service.Name.Contains('/') ? service.Name.Split('/')[0] : null;
