@@ -61,23 +61,20 @@ namespace ArcGISServer
                     return Error(499, "Token Required");
 
                 var key = $"{service.Name}/{service.Type}";
-                var operation = path.Substring(key.Length).Trim('/').ToLowerInvariant();
-                if (operation == "")
-                    return Results.Json(new { layers = service.Layers.Select(l => new { id = l.Id, name = l.Name }) });
-                if (operation == "legend")
-                    return Results.Json(new { layers = service.Layers.Select(l => new { layerId = l.Id, layerName = l.Name, legend = l.Legend }) });
-                if (service.Type != "FeatureServer")
-                    return Error(400, "Unable to complete operation.", 404);
-
-                switch (operation)
+                var featureServer = service.Type == "FeatureServer";
+                switch (path.Substring(key.Length).Trim('/').ToLowerInvariant())
                 {
-                    case "replicas":
+                    case "":
+                        return Results.Json(new { layers = service.Layers.Select(l => new { id = l.Id, name = l.Name }) });
+                    case "legend":
+                        return Results.Json(new { layers = service.Layers.Select(l => new { layerId = l.Id, layerName = l.Name, legend = l.Legend }) });
+                    case "replicas" when featureServer:
                         return Results.Json(replicas.Where(r => r.Value.Service == key).Select(r => new { replicaName = r.Value.Name, replicaID = r.Key }));
-                    case "unregisterreplica":
+                    case "unregisterreplica" when featureServer:
                         var replicaId = p.GetValueOrDefault("replicaID") ?? "";
                         var success = replicas.TryGetValue(replicaId, out var replica) && replica.Service == key && replicas.TryRemove(replicaId, out _);
                         return Results.Json(new { success });
-                    case "createreplica":
+                    case "createreplica" when featureServer:
                         var jobId = Guid.NewGuid().ToString("N");
                         var server = $"{request.Scheme}://{request.Host}/arcgis/rest";
                         try

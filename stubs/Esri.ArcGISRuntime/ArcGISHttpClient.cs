@@ -16,7 +16,7 @@ namespace Esri.ArcGISRuntime.Http
                 return await PostAsync(uri, content, cancellationToken);
 
             var query = await content.ReadAsStringAsync(cancellationToken);
-            return await GetAsync(query.Length == 0 ? uri.ToString() : $"{uri}?{query}", cancellationToken);
+            return await GetAsync(query.Length == 0 ? uri.AbsoluteUri : $"{uri.AbsoluteUri}?{query}", cancellationToken);
         }
     }
 }

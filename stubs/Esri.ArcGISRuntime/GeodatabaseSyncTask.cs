@@ -42,7 +42,7 @@ namespace Esri.ArcGISRuntime.Tasks.Offline
             };
 
             using var client = new ArcGISHttpClient();
-            var job = await GetJsonAsync(client, new Uri($"{_featureServiceUri.ToString().TrimEnd('/')}/createReplica"), request, cancellationToken, true);
+            var job = await GetJsonAsync(client, new Uri($"{_featureServiceUri.AbsoluteUri.TrimEnd('/')}/createReplica"), request, cancellationToken, true);
             var statusUri = new Uri((string)job["statusUrl"]);
             while (true)
             {
