@@ -16,6 +16,7 @@ namespace Welnevel.Ags.Services.Tests
         public void UrlRules()
         {
             Assert.True(ArcGISHttpClientHelper.CheckAgsRestApiUrl(Services));
+            Assert.True(ArcGISHttpClientHelper.CheckAgsRestApiUrl("https://gis-server.example.org/arcgis/rest/services"));
             Assert.True(ArcGISHttpClientHelper.CheckAgsRestApiUrl(Services + "/Water/Network/FeatureServer", AgsServiceTypeEnum.FeatureServer));
             Assert.False(ArcGISHttpClientHelper.CheckAgsRestApiUrl(Services + "/Water/Network", AgsServiceTypeEnum.FeatureServer));
             Assert.False(ArcGISHttpClientHelper.CheckAgsRestApiUrl("https://gis.example.org/arcgis/services"));

@@ -71,6 +71,7 @@ namespace Welnevel.Ags.Services.Assets
             var tokenRequest = new TokenRequestDTO(userName, userPassword);
             // Always sent as POST so the credentials travel in the body.
             var tokenResponse = await GetJsonResponseAsync(tokenServiceUrl, tokenRequest, cancellationToken, true);
+            if (tokenResponse == null) return null;
 
             var tokenDto = Newtonsoft.Json.JsonConvert.DeserializeObject<TokenResponseDTO>(tokenResponse);
             return tokenDto?.Token;
@@ -80,7 +81,7 @@ namespace Welnevel.Ags.Services.Assets
             //url must match the following pattern: 
             //.../arcgis/rest/services/<SERVICE NAME>/<SERVICE TYPE>/<RESOURCE>/<OPERATION>)
 
-            var pattern = @"^(http[s]?)://([\w+\.]+\w+)(:[\d]+)?(/.+)?/arcgis/rest/services(/.*)*";
+            var pattern = @"^(http[s]?)://([\w+\.\-]+\w+)(:[\d]+)?(/.+)?/arcgis/rest/services(/.*)*";
             // The service type segment is appended to the pattern only when the URL does not
             // already end with it.
             var serviceTypeStr = string.Format("/{0}", serviceType);
