@@ -101,9 +101,9 @@ namespace Welnevel.Ags.Services.Services
                     }
 
                     var folderCatalogDesc = await ArcGISHttpClientHelper.GetGenericResponseAsync<CatalogDescDTO>(folderUrl, new JsonRequestDTO(), cancellationToken, _userName, _userPassword, false);
-                    // A folder that returns nothing is skipped, and its services are simply absent
-                    // from the result.
-                    if (folderCatalogDesc == null) continue;
+                    // A folder that returns nothing, or no services list, is skipped, and its
+                    // services are simply absent from the result.
+                    if (folderCatalogDesc?.Services == null) continue;
 
                     if (progressInfo != null) progressInfo.MaxValues += folderCatalogDesc.Services.Count;
                     foreach (var service in folderCatalogDesc.Services)
