@@ -90,10 +90,10 @@ namespace Welnevel.Ags.Services.Services
                 var generateResult = await gdbTask.GenerateGeodatabaseAsync(gdbParams, async (statusInfo, exception) =>
                 {
                     if (statusInfo == null || statusInfo.Status != GeodatabaseSyncStatus.Completed)
-                        throw new CreateOfflineGeodatabaseException("Offline geodatabázi '{0}' se nepodařilo vytvořit: {1}", geodatabaseFileName, exception.Message);
+                        throw new CreateOfflineGeodatabaseException("Offline geodatabázi '{0}' se nepodařilo vytvořit: {1}", geodatabaseFileName, exception?.Message);
 
                     //Stáhnout offline geodatabázi
-                    await DownloadFile(statusInfo.ResultUri, geodatabaseFileName);
+                    await DownloadFile(statusInfo.ResultUri, geodatabaseFileName, cancellationToken);
 
                     stopWatch.Stop();
                     result.EllapsedMilliseconds = stopWatch.ElapsedMilliseconds;
@@ -102,7 +102,7 @@ namespace Welnevel.Ags.Services.Services
                     result.FileName = geodatabaseFileName;
 
                     _hasCreateOfflineGeodatabaseCompleted = true;
-                }, new System.TimeSpan(0,1,0), progressReporter, new CancellationTokenSource().Token);
+                }, new System.TimeSpan(0,1,0), progressReporter, cancellationToken);
 
             }
             catch (Exception ex)
@@ -141,7 +141,7 @@ namespace Welnevel.Ags.Services.Services
 
             var data = request.ToKeyValuePairs();
 
-            var response = await client.GetOrPostAsync(uri.ToString(), data, new CancellationTokenSource().Token);
+            using var response = await client.GetOrPostAsync(uri.ToString(), data, new CancellationTokenSource().Token);
             var json = await response.Content.ReadAsStringAsync();
 
             var result = GetListDTO<ReplicaInfoDTO>(json);
@@ -180,20 +180,20 @@ namespace Welnevel.Ags.Services.Services
             var data = r.ToKeyValuePairs();
 
             var formContent = new System.Net.Http.FormUrlEncodedContent(data);
-            var respMsg = await client.PostAsync(uri, formContent);
+            using var respMsg = await client.PostAsync(uri, formContent);
             var json = await respMsg.Content.ReadAsStringAsync();
 
             var result = GetDTO<ResponseResultDTO>(json);
             return result;
         }
 
-        private async Task DownloadFile(System.Uri uri, string fileName)
+        private async Task DownloadFile(System.Uri uri, string fileName, CancellationToken cancellationToken)
         {
             var client = new ArcGISHttpClient();
-            var gdbStream = client.GetOrPostAsync(uri, null, new CancellationTokenSource().Token);
+            using (var gdbStream = await client.GetOrPostAsync(uri, null, cancellationToken))
             using (var stream = System.IO.File.Create(fileName))
             {
-                await gdbStream.Result.Content.CopyToAsync(stream);
+                await gdbStream.Content.CopyToAsync(stream);
             }
         }
         private TDto GetDTO<TDto>(string json)
@@ -241,12 +241,12 @@ namespace Welnevel.Ags.Services.Services
             return result;
         }
         /// <summary>
-        /// Takes the unique base name of a new system temp file and gives it the .geodatabase
-        /// extension inside path, e.g. "tmp4A2.tmp" becomes "path\tmp4A2.geodatabase".
+        /// Takes a random base name, creating no file, and gives it the .geodatabase extension
+        /// inside path, e.g. "k2x0vq4m.3dw" becomes "path\k2x0vq4m.geodatabase".
         /// </summary>
         private string GetTempFileName(string path)
         {
-            var fileName = System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetTempFileName());
+            var fileName = System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetRandomFileName());
             var result = System.IO.Path.Combine(path, fileName + ".geodatabase");
             return result;
         }
