@@ -29,8 +29,7 @@ namespace Welnevel.Ags.Services.Assets
                 // A non-OK status or a cancelled token gives null rather than an exception.
                 if (response.StatusCode == HttpStatusCode.OK && !cancellationToken.IsCancellationRequested)
                 {
-                    var json = await response.Content.ReadAsStringAsync();
-                    return json;
+                    return await response.Content.ReadAsStringAsync();
                 }
             }
             return null;
@@ -52,8 +51,7 @@ namespace Welnevel.Ags.Services.Assets
             if (string.IsNullOrWhiteSpace(jsonResponse))
                 return default(TDto);
 
-            var dto = Newtonsoft.Json.JsonConvert.DeserializeObject<TDto>(jsonResponse);
-            return dto;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<TDto>(jsonResponse);
         }
         public static async Task<string> GenerateTokenAsync(string url, string userName, string userPassword, CancellationToken cancellationToken)
         {
@@ -86,10 +84,9 @@ namespace Welnevel.Ags.Services.Assets
             // already end with it.
             var serviceTypeStr = string.Format("/{0}", serviceType);
             if (serviceType.HasValue && !url.EndsWith(serviceTypeStr))
-                pattern += string.Format("/{0}", serviceType);
+                pattern += serviceTypeStr;
 
-            var result = Regex.IsMatch(url, pattern, RegexOptions.IgnoreCase);
-            return result;
+            return Regex.IsMatch(url, pattern, RegexOptions.IgnoreCase);
         }
         public static string NormalizeUrl(string url)
         {

@@ -35,8 +35,7 @@ namespace Welnevel.Ags.Services.Assets
                 }
             }
             // Null-valued properties were dropped above, so ToString never runs on null here.
-            var data = props.Select(x => new KeyValuePair<string, string>(x.Key, x.Value.ToString())).ToList();
-            return data;
+            return props.Select(x => new KeyValuePair<string, string>(x.Key, x.Value.ToString())).ToList();
         }
     }
 }

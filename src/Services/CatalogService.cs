@@ -141,8 +141,7 @@ namespace Welnevel.Ags.Services.Services
 
             var cd = await GetCatalogDescriptionAsync(true, null);
             if (cd?.Services == null) return result;
-            var filtered = cd.Services.Where(whereClause);
-            result.AddRange(filtered);
+            result.AddRange(cd.Services.Where(whereClause));
 
             return result;
         }

@@ -53,15 +53,14 @@ namespace Welnevel.Ags.Services.Services
             if (!request.CreateReplicaPerRequest)
             {
                 //1. Smazání již existujících replik
-                var unregisterResults = await UnregisterReplicasAsync(request.ReplicaName);
+                await UnregisterReplicasAsync(request.ReplicaName);
             }
 
             //2. Vytvoření offline geodatabáze
             var layerQueries = GetLayerQueries(request.LayerQueryDefinitions, serviceDesc.Layers);
-            var spatialFilter = request.Polygon;
             // The keys of layerQueries are the layer ids to take offline; a layer whose name is
             // not in the service is simply left out.
-            var gdbParams = new GenerateGeodatabaseParameters(layerQueries.Keys, spatialFilter)
+            var gdbParams = new GenerateGeodatabaseParameters(layerQueries.Keys, request.Polygon)
             {
                 SyncModel = SyncModel.Layer,
                 GeodatabasePrefixName = request.ReplicaName,
@@ -81,13 +80,12 @@ namespace Welnevel.Ags.Services.Services
             progressReporter.ProgressChanged += (s, info) => {
             };
 
-            var serviceUri = new System.Uri(this.ServiceUrl);
-            var gdbTask = new GeodatabaseSyncTask(serviceUri);
+            var gdbTask = new GeodatabaseSyncTask(new Uri(this.ServiceUrl));
             try
             {
                 // The callback downloads the file, stops the timer and sets the success fields; a
                 // status other than Completed is raised as CreateOfflineGeodatabaseException.
-                var generateResult = await gdbTask.GenerateGeodatabaseAsync(gdbParams, async (statusInfo, exception) =>
+                await gdbTask.GenerateGeodatabaseAsync(gdbParams, async (statusInfo, exception) =>
                 {
                     if (statusInfo == null || statusInfo.Status != GeodatabaseSyncStatus.Completed)
                         throw new CreateOfflineGeodatabaseException("Offline geodatabázi '{0}' se nepodařilo vytvořit: {1}", geodatabaseFileName, exception?.Message);
@@ -163,8 +161,7 @@ namespace Welnevel.Ags.Services.Services
             var replicasToUnregister = replicas.Where(x => x.ReplicaName.StartsWith(replicaPrefix, StringComparison.CurrentCultureIgnoreCase)).ToList();
             foreach (var replica in replicasToUnregister)
             {
-                var unregisterResult = await UnregisterReplicaAsync(replica);
-                result.Add(unregisterResult);
+                result.Add(await UnregisterReplicaAsync(replica));
             }
             return result.ToArray();
         }
@@ -183,8 +180,7 @@ namespace Welnevel.Ags.Services.Services
             using var respMsg = await client.PostAsync(uri, formContent);
             var json = await respMsg.Content.ReadAsStringAsync();
 
-            var result = GetDTO<ResponseResultDTO>(json);
-            return result;
+            return GetDTO<ResponseResultDTO>(json);
         }
 
         private async Task DownloadFile(System.Uri uri, string fileName, CancellationToken cancellationToken)
@@ -202,8 +198,7 @@ namespace Welnevel.Ags.Services.Services
             using (var jsonReader = new JsonTextReader(stringReader))
             {
                 var serializer = new JsonSerializer();
-                var result = (TDto)serializer.Deserialize<TDto>(jsonReader);
-                return result;
+                return serializer.Deserialize<TDto>(jsonReader);
             }
         }
         private System.Collections.Generic.IList<TDto> GetListDTO<TDto>(string json)
@@ -212,8 +207,7 @@ namespace Welnevel.Ags.Services.Services
             using (var jsonReader = new JsonTextReader(stringReader))
             {
                 var serializer = new JsonSerializer();
-                var result = (System.Collections.Generic.IList<TDto>)serializer.Deserialize<System.Collections.Generic.IList<TDto>>(jsonReader);
-                return result;
+                return serializer.Deserialize<System.Collections.Generic.IList<TDto>>(jsonReader);
             }
         }
         /// <summary>
@@ -247,8 +241,7 @@ namespace Welnevel.Ags.Services.Services
         private string GetTempFileName(string path)
         {
             var fileName = System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetRandomFileName());
-            var result = System.IO.Path.Combine(path, fileName + ".geodatabase");
-            return result;
+            return System.IO.Path.Combine(path, fileName + ".geodatabase");
         }
     }
 }
