@@ -99,9 +99,9 @@ namespace Welnevel.Ags.Services.Assets
         public static void ParseServiceUrl(string serviceUrl, out string serverUrl, out string serviceName, out AgsServiceTypeEnum serviceType)
         {
             var rightIndex = serviceUrl.IndexOf(ARCGIS_REST_SERVICES_ENDPOINT, StringComparison.CurrentCultureIgnoreCase);
-            var index = ARCGIS_REST_SERVICES_ENDPOINT.Length;
-            serverUrl = serviceUrl.Substring(0, rightIndex + index);
-            var resourceUrl = serviceUrl.Substring(rightIndex + index + 1);
+            var endpointLength = ARCGIS_REST_SERVICES_ENDPOINT.Length;
+            serverUrl = serviceUrl.Substring(0, rightIndex + endpointLength);
+            var resourceUrl = serviceUrl.Substring(rightIndex + endpointLength + 1);
 
             rightIndex = resourceUrl.LastIndexOf('/');
             serviceName = resourceUrl.Substring(0, rightIndex);

@@ -23,8 +23,8 @@ namespace Welnevel.Ags.Services.Assets
 
             // Collections of primitives or strings are joined with commas, e.g. [1,2,3] becomes
             // "1,2,3"; other collections fall back to their ToString.
-            var nameSplitProperties = props.Where(x => !(x.Value is string) && x.Value is System.Collections.IEnumerable).Select(x => x.Key).ToList();
-            foreach (var item in nameSplitProperties)
+            var enumerablePropertyNames = props.Where(x => !(x.Value is string) && x.Value is System.Collections.IEnumerable).Select(x => x.Key).ToList();
+            foreach (var item in enumerablePropertyNames)
             {
                 var enumerableType = props[item].GetType();
                 var elemType = enumerableType.IsGenericType ? enumerableType.GetGenericArguments()[0] : enumerableType.GetElementType();

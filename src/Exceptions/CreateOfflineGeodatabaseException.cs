@@ -10,7 +10,7 @@ namespace Welnevel.Ags.Services.Exceptions
         /// <summary>
         /// Creates an instance of a CreateOfflineGeodatabaseException.
         /// </summary>
-        public CreateOfflineGeodatabaseException(string messsage, params object[] args) : base(string.Format(messsage, args))
+        public CreateOfflineGeodatabaseException(string message, params object[] args) : base(string.Format(message, args))
         {
 
         }

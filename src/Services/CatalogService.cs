@@ -139,9 +139,9 @@ namespace Welnevel.Ags.Services.Services
         {
             var result = new List<CatalogServiceDTO>();
 
-            var cd = await GetCatalogDescriptionAsync(true, null);
-            if (cd?.Services == null) return result;
-            result.AddRange(cd.Services.Where(whereClause));
+            var catalogDesc = await GetCatalogDescriptionAsync(true, null);
+            if (catalogDesc?.Services == null) return result;
+            result.AddRange(catalogDesc.Services.Where(whereClause));
 
             return result;
         }

@@ -170,15 +170,15 @@ namespace Welnevel.Ags.Services.Services
             var client = new ArcGISHttpClient();
             var uri = GetOperationUri(OPERATION_UnRegisterReplica);
 
-            var r = new ReplicaUnregisterRequestDTO()
+            var request = new ReplicaUnregisterRequestDTO()
             {
                 ReplicaID = replica.ReplicaID
             };
-            var data = r.ToKeyValuePairs();
+            var data = request.ToKeyValuePairs();
 
             var formContent = new System.Net.Http.FormUrlEncodedContent(data);
-            using var respMsg = await client.PostAsync(uri, formContent);
-            var json = await respMsg.Content.ReadAsStringAsync();
+            using var response = await client.PostAsync(uri, formContent);
+            var json = await response.Content.ReadAsStringAsync();
 
             return GetDTO<ResponseResultDTO>(json);
         }
@@ -186,10 +186,10 @@ namespace Welnevel.Ags.Services.Services
         private async Task DownloadFile(System.Uri uri, string fileName, CancellationToken cancellationToken)
         {
             var client = new ArcGISHttpClient();
-            using (var gdbStream = await client.GetOrPostAsync(uri, null, cancellationToken))
+            using (var response = await client.GetOrPostAsync(uri, null, cancellationToken))
             using (var stream = System.IO.File.Create(fileName))
             {
-                await gdbStream.Content.CopyToAsync(stream);
+                await response.Content.CopyToAsync(stream);
             }
         }
         private TDto GetDTO<TDto>(string json)
