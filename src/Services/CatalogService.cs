@@ -85,7 +85,7 @@ namespace Welnevel.Ags.Services.Services
             // up front and the completed fraction can drop while scanning.
             if (includeFolderServices && result.Folders != null && result.Folders.Count > 0)
             {
-                // Pobranie danych z wszystkich podfolderów.
+                // Fetch the services of every folder.
                 if (progressInfo != null) progressInfo.MaxValues += result.Folders.Count;
                 // The root can list folders but no services, so the list must exist before folder
                 // services are added.

@@ -10,7 +10,7 @@ using System.Net.Http;
 namespace Welnevel.Ags.Services.Services
 {
     /// <summary>
-    /// 地图服务类, 用于获取地图服务的相关功能
+    /// A map service and what it offers, such as its legend.
     /// </summary>
     public class MapService : AgsService
     {

@@ -25,7 +25,7 @@ namespace Welnevel.Ags.Services.Services.Base
         Task<CreateOfflineGeodatabaseResult> CreateOfflineGeodatabaseAsync2(CreateOfflineGeodatabaseRequest request, string outputPath, CancellationToken cancellationToken);
 
         /// <summary>
-        /// Getst the current replicas
+        /// Gets the current replicas
         /// </summary>
         Task<ReplicaInfoDTO[]> GetReplicasAsync(string replicaNamePrefix = null);
 
@@ -35,7 +35,7 @@ namespace Welnevel.Ags.Services.Services.Base
         Task<ResponseResultDTO[]> UnregisterReplicasAsync(string replicaPrefix);
 
         /// <summary>
-        /// Unregister a repliac
+        /// Unregisters a replica
         /// </summary>
         Task<ResponseResultDTO> UnregisterReplicaAsync(ReplicaInfoDTO replica);
     }
