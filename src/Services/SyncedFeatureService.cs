@@ -4,7 +4,9 @@ using Esri.ArcGISRuntime.Security;
 using Esri.ArcGISRuntime.Tasks.Offline;
 using Newtonsoft.Json;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
@@ -100,7 +102,7 @@ namespace Welnevel.Ags.Services.Services
                     result.FileName = geodatabaseFileName;
 
                     _hasCreateOfflineGeodatabaseCompleted = true;
-                }, new System.TimeSpan(0,1,0), progressReporter, cancellationToken);
+                }, new TimeSpan(0,1,0), progressReporter, cancellationToken);
 
             }
             catch (Exception ex)
@@ -155,7 +157,7 @@ namespace Welnevel.Ags.Services.Services
         /// </summary>
         public async Task<ResponseResultDTO[]> UnregisterReplicasAsync(string replicaPrefix)
         {
-            var result = new System.Collections.Generic.List<ResponseResultDTO>();
+            var result = new List<ResponseResultDTO>();
             var replicas = await GetReplicasAsync();
 
             var replicasToUnregister = replicas.Where(x => x.ReplicaName.StartsWith(replicaPrefix, StringComparison.CurrentCultureIgnoreCase)).ToList();
@@ -183,40 +185,40 @@ namespace Welnevel.Ags.Services.Services
             return GetDTO<ResponseResultDTO>(json);
         }
 
-        private async Task DownloadFile(System.Uri uri, string fileName, CancellationToken cancellationToken)
+        private async Task DownloadFile(Uri uri, string fileName, CancellationToken cancellationToken)
         {
             var client = new ArcGISHttpClient();
             using (var response = await client.GetOrPostAsync(uri, null, cancellationToken))
-            using (var stream = System.IO.File.Create(fileName))
+            using (var stream = File.Create(fileName))
             {
                 await response.Content.CopyToAsync(stream);
             }
         }
         private TDto GetDTO<TDto>(string json)
         {
-            using (var stringReader = new System.IO.StringReader(json))
+            using (var stringReader = new StringReader(json))
             using (var jsonReader = new JsonTextReader(stringReader))
             {
                 var serializer = new JsonSerializer();
                 return serializer.Deserialize<TDto>(jsonReader);
             }
         }
-        private System.Collections.Generic.IList<TDto> GetListDTO<TDto>(string json)
+        private IList<TDto> GetListDTO<TDto>(string json)
         {
-            using (var stringReader = new System.IO.StringReader(json))
+            using (var stringReader = new StringReader(json))
             using (var jsonReader = new JsonTextReader(stringReader))
             {
                 var serializer = new JsonSerializer();
-                return serializer.Deserialize<System.Collections.Generic.IList<TDto>>(jsonReader);
+                return serializer.Deserialize<IList<TDto>>(jsonReader);
             }
         }
         /// <summary>
         /// Maps the service layer id to its query for each definition whose LayerName matches a
         /// service layer by name, ignoring case; unmatched names are skipped.
         /// </summary>
-        private System.Collections.Generic.Dictionary<int, LayerQuery> GetLayerQueries(LayerQueryDefinition[] layerQueryDefinitions, ServiceLayerDTO[] serviceLayerDescriptions)
+        private Dictionary<int, LayerQuery> GetLayerQueries(LayerQueryDefinition[] layerQueryDefinitions, ServiceLayerDTO[] serviceLayerDescriptions)
         {
-            var result = new System.Collections.Generic.Dictionary<int, LayerQuery>();
+            var result = new Dictionary<int, LayerQuery>();
             foreach (var layerQueryDefinition in layerQueryDefinitions)
             {
                 var serviceLayer = serviceLayerDescriptions.FirstOrDefault(x => x.Name.Equals(layerQueryDefinition.LayerName, StringComparison.CurrentCultureIgnoreCase));
@@ -240,8 +242,8 @@ namespace Welnevel.Ags.Services.Services
         /// </summary>
         private string GetTempFileName(string path)
         {
-            var fileName = System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetRandomFileName());
-            return System.IO.Path.Combine(path, fileName + ".geodatabase");
+            var fileName = Path.GetFileNameWithoutExtension(Path.GetRandomFileName());
+            return Path.Combine(path, fileName + ".geodatabase");
         }
     }
 }
